@@ -1,0 +1,23 @@
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.Colors;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Internal;
+using Autodesk.AutoCAD.MacroRecorder;
+using Autodesk.AutoCAD.Windows;
+using Autodesk.Internal.Windows;
+using System.Drawing;
+using Color = Autodesk.AutoCAD.Colors.Color;
+
+namespace Autodesk.AutoCAD.MacroRecorderUi
+{
+    #region enum ActionMacroDialogResult
+
+    public enum ActionMacroDialogResult
+    {
+        RecordMacro = 0,
+
+        CancelMacro = 1,
+    }
+    #endregion
+}
