@@ -24,6 +24,12 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
         [DllImport("user32.dll")]
         internal static extern int SetCursorPos(int x, int y);
         
+        // The tooltip under this key in the module's resources
+        internal static object GetToolTip(string key)
+        {
+            return Module.Resources[key];
+        }
+
         internal static void AddMessageNode(string message, IUiNode uiNode)
         {
             IRecorderServices recorderservices = RecorderServices.Instance();

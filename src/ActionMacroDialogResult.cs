@@ -1,13 +1,9 @@
 using Autodesk.AutoCAD.ApplicationServices;
-using Autodesk.AutoCAD.Colors;
-using Autodesk.AutoCAD.EditorInput;
-using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Internal;
 using Autodesk.AutoCAD.MacroRecorder;
 using Autodesk.AutoCAD.Windows;
 using Autodesk.Internal.Windows;
 using System.Drawing;
-using Color = Autodesk.AutoCAD.Colors.Color;
 
 namespace Autodesk.AutoCAD.MacroRecorderUi
 {

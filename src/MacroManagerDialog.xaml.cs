@@ -155,7 +155,7 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
 			m_list.ContextMenu = cm;
 		}
 
-		private MenuItem CreateMenuItem(string resourceKey)
+		internal static MenuItem CreateMenuItem(string resourceKey)
 		{
 			MenuItem cp = (MenuItem)Module.Resources[resourceKey];
 			if (!DebugUtil.Verify(cp != null))

@@ -7,7 +7,6 @@ using Autodesk.Windows;
 using Autodesk.AutoCAD.MacroRecorder;
 using Autodesk.AutoCAD.Internal;
 using Autodesk.AutoCAD.ApplicationServices;
-using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Ribbon;
 using Autodesk.AutoCAD.Runtime;
