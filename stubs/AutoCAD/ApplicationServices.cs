@@ -185,8 +185,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
             Console.WriteLine(message);
         }
 
-        // Asks for a word: the next one on the command line goes to onInput, or null on Ctrl-C.
-        // The command that asks stays active until then.
+        // Asks for a word: the next one on the command line goes to onInput, or null on Ctrl-C; a
+        // transparent command ('NAME) runs meanwhile. The command that asks stays active until then.
         public void Prompt(string message, Action<string> onInput)
         {
             WriteMessage(message);
@@ -219,16 +219,15 @@ namespace Autodesk.AutoCAD.ApplicationServices
                     CommandCancelled(this, EventArgs.Empty);
                 return;
             }
-            if (m_prompt != null)
+            string name = word.TrimStart('\'', '_');
+            Action command = Utils.FindCommand(name);
+            if (m_prompt != null && !(command != null && word.StartsWith("'")))
             {
                 Action<string> pending = m_prompt;
                 m_prompt = null;
                 pending(word);
-                return;
             }
-            string name = word.TrimStart('\'', '_');
-            Action command = Utils.FindCommand(name);
-            if (command != null)
+            else if (command != null)
             {
                 m_activeCommands.Add(name);
                 try

@@ -29,14 +29,14 @@ namespace AcMrUi.Tests
     {
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "AcMrUi.Tests", Guid.NewGuid().ToString());
 
-        // Each test starts idle, with no macro, in a folder of its own, with AutoCAD's defaults.
+        // Each test starts idle, with no macro, in a folder of its own.
         protected AcMrTest()
         {
             Send(new string((char)3, 1));
             if (Recorder.IsRecording)
                 Recorder.StopRecording();
             Application.SetSystemVariable("ACTRECPATH", Folder);
-            Application.SetSystemVariable("ACTUI", 6);
+            Application.SetSystemVariable("ACTUI", 2); // expand on recording; no name prompt: its dialog is WPF
             Application.SetSystemVariable("LUPREC", 4);
             Services.RecorderFlags = 0;
             Ui.SetDisplayState(UIDisplayState.NullState);

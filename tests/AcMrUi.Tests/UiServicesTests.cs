@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Internal;
 using Autodesk.AutoCAD.MacroRecorder;
@@ -91,8 +92,12 @@ namespace AcMrUi.Tests
             ((ValueNode)macro.Children[0].Children[0]).Paused = true;
             Services.Macros.SaveMacro(macro, SaveMacroFlag.NoConfirmation);
             UIDisplayState idle = Shown;
+            List<NodeModifiedEventArgs.EventId> played = new List<NodeModifiedEventArgs.EventId>();
+            NodeModifiedEventHandler handler = (sender, ea) => { if (ea.Node == macro) played.Add(ea.Id); };
+            Services.NodeModified += handler;
 
             Send(macro.Name + "\n"); // stops at the paused point
+            Assert.Equal(new[] { NodeModifiedEventArgs.EventId.Started }, played);
             Assert.Equal(RecordingMode.Playback, Ui.GetDocData().Mode);
             Assert.NotSame(idle, Shown);
             Assert.Same(macro, Shown.UiMacroNode.INode);
@@ -100,6 +105,8 @@ namespace AcMrUi.Tests
 
             Send("7,7\n");
             Assert.Equal(RecordingMode.Idle, Ui.GetDocData().Mode);
+            Services.NodeModified -= handler;
+            Assert.Equal(NodeModifiedEventArgs.EventId.Ended, played[1]);
             Assert.Same(idle, Shown);
             Assert.Null(Utils.CursorBitmap);
         }
