@@ -169,7 +169,7 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
                 case MacroNameStatus.InRecording:
                     if (DebugUtil.Verify(proxy != null))
                         svc.TaskDialogUtilities.Error(true, this,
-                                    string.Format(LocalResources.ACTMACRO_INPLAYBACK, m_tbName.Text));
+                                    string.Format(LocalResources.ACTMACRO_INRECORDING, m_tbName.Text));
                     FocusName();
                     return;
 
@@ -181,7 +181,7 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
                     }
                     if (DebugUtil.Verify(proxy != null))
                         svc.TaskDialogUtilities.Error(true, this,
-                                    string.Format(LocalResources.ACTMACRO_INRECORDING, m_tbName.Text));
+                                    string.Format(LocalResources.ACTMACRO_INPLAYBACK, m_tbName.Text));
                     FocusName();
                     return;
 
