@@ -3,6 +3,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Internal;
 using Autodesk.AutoCAD.MacroRecorder;
 using Autodesk.AutoCAD.MacroRecorderUi;
+using Autodesk.AutoCAD.Runtime;
 using Xunit;
 
 namespace AcMrUi.Tests
@@ -25,12 +26,43 @@ namespace AcMrUi.Tests
         }
 
         [Fact]
+        public void PlugInFindsAcMrLoaded()
+        {
+            IExtensionApplication plugIn = new ThisApplication();
+            plugIn.Initialize();
+            Assert.True(RibbonItemFactory.IsAcMrLoaded);
+            plugIn.Terminate();
+        }
+
+        [Fact]
+        public void SwitchingDocumentsShowsEachOnesState()
+        {
+            Document first = Application.DocumentManager.MdiActiveDocument;
+            Recorder.StartRecording();
+            UIDisplayState recording = Shown;
+            UIDisplayState newState = null;
+            UiStateChangeEventHandler handler = (sender, ea) => newState = ea.NewState;
+            Ui.StateChanged += handler;
+
+            Document second = Application.DocumentManager.Add("Drawing2.dwg");
+            Assert.Equal(RecordingMode.Idle, Ui.GetDocData().Mode);
+            Assert.Same(UIDisplayState.NullState, newState);
+
+            Application.DocumentManager.MdiActiveDocument = first;
+            Ui.StateChanged -= handler;
+            second.CloseAndDiscard();
+            Assert.Same(recording, newState);
+            Assert.Equal(RecordingMode.Recording, Ui.GetDocData().Mode);
+        }
+
+        [Fact]
         public void NodeRecordedShowsInTheTreeAfterIdle()
         {
             Recorder.StartRecording();
             Send("LINE\n0,0\n3,4\n\n");
             UiMacroNode root = Shown.UiMacroNode;
-            Assert.Equal("LINE", root.Children[0].Label);
+            IUiNode line = root.Children[0];
+            Assert.Equal("LINE", line.Label);
             Assert.Equal(2, root.Children[0].Children.Count);
 
             Util.SendStringToExecuteHelper(Application.DocumentManager.MdiActiveDocument, "CIRCLE\n", true, false, true);
@@ -39,6 +71,7 @@ namespace AcMrUi.Tests
 
             Application.RaiseIdle();
             Assert.False(Shown.Dirty);
+            Assert.Same(line, root.Children[0]);
             Assert.Equal("CIRCLE", root.Children[1].Label);
             Recorder.StopRecording();
         }
@@ -73,6 +106,26 @@ namespace AcMrUi.Tests
         }
 
         [Fact]
+        public void EditingALabelRenamesTheMacroOrTheMessage()
+        {
+            MacroProxy macro = RecordAndSave("LINE\n0,0\n\n");
+            AcMrUiUtil.AddMessageNode("first", null);
+            Application.RaiseIdle();
+            UiMacroNode root = Shown.UiMacroNode;
+
+            root.Label = "bad name";
+            Assert.Equal("ActMacro001", root.Label);
+            root.Label = "Lines";
+            Assert.Equal("Lines", macro.Name);
+            Assert.Equal(new[] { "Lines" }, Services.Macros.MacroNames);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Folder, "Lines.actm")));
+            Assert.False(System.IO.File.Exists(System.IO.Path.Combine(Folder, "ActMacro001.actm")));
+
+            root.Children[1].Label = "second";
+            Assert.Equal("second", macro.Children[1].ToString());
+        }
+
+        [Fact]
         public void UnitVariableChangeRelabelsTheShownPoints()
         {
             RecordAndSave("LINE\n1,2\n\n");
@@ -92,6 +145,7 @@ namespace AcMrUi.Tests
             ((ValueNode)macro.Children[0].Children[0]).Paused = true;
             Services.Macros.SaveMacro(macro, SaveMacroFlag.NoConfirmation);
             UIDisplayState idle = Shown;
+            idle.SelectedNode = idle.UiMacroNode.Children[0];
             List<NodeModifiedEventArgs.EventId> played = new List<NodeModifiedEventArgs.EventId>();
             NodeModifiedEventHandler handler = (sender, ea) => { if (ea.Node == macro) played.Add(ea.Id); };
             Services.NodeModified += handler;
@@ -101,6 +155,7 @@ namespace AcMrUi.Tests
             Assert.Equal(RecordingMode.Playback, Ui.GetDocData().Mode);
             Assert.NotSame(idle, Shown);
             Assert.Same(macro, Shown.UiMacroNode.INode);
+            Assert.Same(Shown.UiMacroNode.Children[0], Shown.SelectedNode); // the play state keeps the view
             Assert.NotNull(Utils.CursorBitmap);
 
             Send("7,7\n");
