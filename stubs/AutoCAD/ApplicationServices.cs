@@ -110,8 +110,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
             }
         }
 
-        public int Count { get { return m_documents.Count; } }
-
         public Document Add(string name)
         {
             Document doc = new Document(name);
