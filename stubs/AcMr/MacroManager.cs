@@ -332,6 +332,14 @@ namespace Autodesk.AutoCAD.MacroRecorder
             return true;
         }
 
+        // An action of a saved macro that is added, removed or modified is written to its file at once.
+        internal void OnNodeModified(object sender, NodeModifiedEventArgs e)
+        {
+            MacroProxy macro = Node.Root((INode)sender) as MacroProxy;
+            if (e.Id >= NodeModifiedEventArgs.EventId.Added && macro != null && macro.SavedName != null && !macro.ReadOnly)
+                File.WriteAllLines(macro.PathName, macro.ToLines());
+        }
+
         public void RemoveMacro(string name, bool deleteFile)
         {
             MacroProxy macro = GetProxy(name);

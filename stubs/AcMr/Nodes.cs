@@ -55,6 +55,13 @@ namespace Autodesk.AutoCAD.MacroRecorder
             RecorderServices.RaiseNodeModified(this, new NodeModifiedEventArgs(NodeModifiedEventArgs.EventId.Modified, this));
         }
 
+        internal static INode Root(INode node)
+        {
+            while (node.Parent != null)
+                node = node.Parent;
+            return node;
+        }
+
         internal static string Escape(string text)
         {
             return Uri.EscapeDataString(text ?? "");
@@ -199,11 +206,8 @@ namespace Autodesk.AutoCAD.MacroRecorder
 
         internal PointNode PreviousPoint()
         {
-            INode root = this;
-            while (root.Parent != null)
-                root = root.Parent;
             PointNode previous = null;
-            foreach (INode node in RecorderServices.Flatten(root))
+            foreach (INode node in RecorderServices.Flatten(Root(this)))
             {
                 if (node == this)
                     return previous;

@@ -85,9 +85,11 @@ namespace Autodesk.AutoCAD.MacroRecorder
         internal const string RecordingName = "(Recording)";
         private readonly Document m_doc;
 
+        // A recorder has a macro from its creation: the one it records, then the one it recorded.
         internal Recorder(Document doc)
         {
             m_doc = doc;
+            RootNode = new MacroProxy(RecordingName);
         }
 
         public bool IsRecording { get; private set; }
@@ -179,6 +181,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
         {
             s_instance = this;
             m_macros = new MacroManager();
+            NodeModified += m_macros.OnNodeModified;
             Application.DocumentManager.DocumentActivated += (sender, e) =>
                 FireDocumentEvent(DocumentEventArgs.EventId.Actived, GetDocumentData(e.Document));
             Application.DocumentManager.DocumentDestroyed += (sender, e) =>

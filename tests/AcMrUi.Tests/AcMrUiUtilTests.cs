@@ -66,6 +66,40 @@ namespace AcMrUi.Tests
             Assert.Equal("under the macro", Recorder.RootNode.Children[2].ToString());
         }
 
+        [Fact]
+        public void MessageGoesBesideAnActionOfASavedMacroInADocumentThatRecordedNothing()
+        {
+            MacroProxy macro = RecordAndSave("LINE\n0,0\n\n");
+            Document second = Application.DocumentManager.Add("Drawing3.dwg");
+            try
+            {
+                Ui.SetDisplayState(macro);
+                AcMrUiUtil.AddMessageNode("beside the point", Shown.UiMacroNode.Children[0].Children[0]);
+                Application.RaiseIdle();
+                Assert.Equal("beside the point", Shown.UiMacroNode.Children[0].Children[1].Label);
+            }
+            finally
+            {
+                second.CloseAndDiscard();
+            }
+        }
+
+        [Fact]
+        public void EditsOfASavedMacroAreReadBackFromItsFile()
+        {
+            MacroProxy macro = RecordAndSave("LINE\n0,0\n\n");
+            INode point = macro.Children[0].Children[0];
+            ((ValueNode)point).Paused = true;
+            AcMrUiUtil.AddMessageNode("after the point", Shown.UiMacroNode.Children[0].Children[0]);
+
+            Application.SetSystemVariable("ACTRECPATH", Folder); // re-reads the folder
+
+            INode line = Services.Macros.GetProxy(macro.Name).Children[0];
+            Assert.NotSame(point, line.Children[0]);
+            Assert.True(((ValueNode)line.Children[0]).Paused);
+            Assert.Equal("after the point", line.Children[1].ToString());
+        }
+
         // The Action Recorder panel on an active tab, made once, after UiServices has started.
         private static RibbonPanel RecorderPanel()
         {
