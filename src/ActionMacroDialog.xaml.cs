@@ -128,7 +128,7 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
                     {
                         if (m_bForProperties)
                         {
-                            FileInfo fileInfo = new FileInfo(proxy.PathName);
+                            FileInfo fileInfo = new FileInfo(proxy != null ? proxy.PathName : MacroManager.GetDefaultSavePath(m_tbName.Text));
                             svc.TaskDialogUtilities.FileNameAlreadyExists(true, this, fileInfo.Name, fileInfo.FullName);
                             FocusName();
                             return;

@@ -19,9 +19,9 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
 	public partial class MacroManagerDialog : System.Windows.Window
 	{
 		[DllImport("User32", EntryPoint = "SetWindowLong")]
-		private static extern long SetWindowLong(IntPtr hWnd, int nIndex, long dwNewLong);
+		private static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
 		[DllImport("User32", EntryPoint = "GetWindowLong")]
-		private static extern long GetWindowLong(IntPtr hWnd, int nIndex);
+		private static extern int GetWindowLong(IntPtr hWnd, int nIndex);
 
 		private ObservableCollection<object> m_macros = new ObservableCollection<object>();
 		private HelpProvider m_helpProvider;
@@ -29,8 +29,8 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
 		private object m_ListBoxItemContent = null;
 		private TextBlock m_lastItem = null;	// Used when doing in-place edit
 		private const int GWL_STYLE = -16;
-		private const long WS_MINIMIZEBOX = 0x00020000L;
-		private const long WS_MAXIMIZEBOX = 0x00010000L;
+		private const int WS_MINIMIZEBOX = 0x00020000;
+		private const int WS_MAXIMIZEBOX = 0x00010000;
 		private static readonly double TextBoxWidth = 120;
 		private static bool bInUpdateLayout = false;
 
@@ -210,7 +210,7 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
 			// remove minimize and maximize buttons from Manage dialog caption bar
 			WindowInteropHelper iw = new WindowInteropHelper(this);
 			IntPtr hWnd = iw.Handle;
-			long style = GetWindowLong(hWnd, GWL_STYLE);
+			int style = GetWindowLong(hWnd, GWL_STYLE);
 			style = style & ~(WS_MINIMIZEBOX);
 			style = style & ~(WS_MAXIMIZEBOX);
 			SetWindowLong(hWnd, GWL_STYLE, style);
@@ -640,9 +640,14 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
 					return false;
 				case MacroNameStatus.valid:			// Actual rename
 					DebugUtil.Assert(status == MacroNameStatus.valid);
+					string oldName = proxy.Name;
 					proxy.Name = newName;										// <<<NOTE: the proxy is properly renamed, but...
-					DebugUtil.Verify(services.Macros.SaveMacro(macro,			//			under the error scenarios, no one will call save, so the proxy will stay for this specific macro node with wrong name.
-											SaveMacroFlag.RENAME));				//			There has to be a save here since rename changes on-disk representation
+					if (!DebugUtil.Verify(services.Macros.SaveMacro(macro,		//			under the error scenarios, no one will call save, so the proxy will stay for this specific macro node with wrong name.
+											SaveMacroFlag.RENAME)))				//			There has to be a save here since rename changes on-disk representation
+					{
+						proxy.Name = oldName;
+						return false;
+					}
 					UiServices.Instance().SetDisplayState(macro);				// TELL OPM the node is done. (Otherwise will reenter comp mode)
 					UiServices.Instance().FireStateChanged(						// Update everything (Inputs/Results/Action Summary/Macro List views)
 											StateChangeEvent.Reset);

@@ -320,7 +320,7 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
                 if (m_macrolist[i] is string
                     && (String.Compare((string)m_macrolist[i], strMacroName, true) == 0))
                 {
-                    m_macrolist.Remove((string)m_macrolist[i]);
+                    m_macrolist.RemoveAt(i);
                     if (SelectedMacro == null)
                         ActivateDefaultMarco(); // activate the first item (MRUitem)
 

@@ -568,7 +568,7 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
                 }
 
                 IUiNode node = null;
-                if (docData.DisplayState != null)
+                if (docData != null && docData.DisplayState != null)
                 {
                     node = docData.DisplayState.SelectedNode;
                 }
@@ -843,7 +843,7 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
                 }
 
                 IUiNode node = null;
-                if (docData.DisplayState != null)
+                if (docData != null && docData.DisplayState != null)
                 {
                     node = docData.DisplayState.SelectedNode;
                 }

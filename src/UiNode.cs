@@ -229,10 +229,12 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
             {
                 MacroManager macros = RecorderServices.Instance().Macros;
                 MacroProxy proxy = macros.GetProxy((IMacroNode)INode);
-                if (proxy.ValidateMacroName(value) == MacroNameStatus.NotChanged)
+                if (proxy.ValidateMacroName(value) == MacroNameStatus.valid)
                 {
+                    string oldName = proxy.Name;
                     proxy.Name = value;
-                    macros.SaveMacro(proxy, SaveMacroFlag.RENAME);
+                    if (!macros.SaveMacro(proxy, SaveMacroFlag.RENAME))
+                        proxy.Name = oldName;
                 }
                 NotifyPropertyChanged("Label");
             }

@@ -126,6 +126,7 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
             m_recServices.NodeModified -= new NodeModifiedEventHandler(recServices_NodeModified);
             m_recServices.RecorderStateChanged -= new RecorderStateChangedEventHandler(recServices_RecorderStateChanged);
             m_recServices.Macros.MacroCollectionModified -= new MacroNameCollectionEventHandler(recServices_MacroCollectionModified);
+            m_recServices.Macros.MacroMRUListModified -= new MacroMRUListEventHandler(Macros_MacroMRUListModified);
 
             Autodesk.AutoCAD.ApplicationServices.Application.SystemVariableChanged -= new SystemVariableChangedEventHandler(Application_SystemVariableChanged);
 
