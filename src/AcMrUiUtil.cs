@@ -223,9 +223,9 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
                 return;
 
             //bit mask: expand when playback action
-            if (((mode == RecordingMode.Playback) && ((iActui & 1) == 1))
+            if (((mode == RecordingMode.Playback) && Convert.ToBoolean((Preference)iActui & Preference.ExpandOnPlayback))
                 //bit mask expand when recording
-                || ((mode == RecordingMode.Recording) && ((iActui & 2) == 2))) 
+                || ((mode == RecordingMode.Recording) && Convert.ToBoolean((Preference)iActui & Preference.ExpandOnRecording))) 
             {
                 RibbonPanel rbPanel = GetActionRecorderPanel();
                 if (rbPanel == null)
